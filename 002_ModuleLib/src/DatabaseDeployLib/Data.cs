@@ -1,0 +1,18 @@
+using AK;
+using AK.Commands;
+using AK.Data;
+using Microsoft.Data.SqlClient;
+using Microsoft.SqlServer.Dac;
+using System;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+
+namespace DatabaseDeployLib
+{
+    public class UpgradeNotNeededException : Exception
+    {
+        public UpgradeNotNeededException()
+        {
+
+        }
+    }
+}
