@@ -1,6 +1,3 @@
-using AK;
-using AK.Commands;
-using AK.Data;
 using Microsoft.Data.SqlClient;
 using Microsoft.SqlServer.Dac;
 using System;

@@ -229,7 +229,7 @@ namespace DatabaseDeployLib
             // UTF-16 / UTF-32 BOM
             if (data.Length >= 2)
             {
-                if (data[0] == 0xFF && data[1] == 0xFE)
+                if (data[0] == 0xFF && data[1] == 0xFE && !(data.Length >= 4 && data[2] == 0x00 && data[3] == 0x00))
                     return Encoding.Unicode; // UTF-16 LE
 
                 if (data[0] == 0xFE && data[1] == 0xFF)

@@ -163,7 +163,7 @@ Supported languages: {Languages.SupportedLanguages()}");
             if (CmdLine[(int)CmdParam.LangId].IsPresent)
                 languageId = CmdLine[(int)CmdParam.LangId].Value;
 
-            string logFileName;
+            string logFileName = null;
 
             if (CmdLine[(int)CmdParam.Log].IsPresent)
                 logFileName = CmdLine[(int)CmdParam.Log].Value;
@@ -186,7 +186,7 @@ Supported languages: {Languages.SupportedLanguages()}");
                 dep.OnDeployCanceled += Deploy_Cancelled;
                 dep.OnDeployError += Deploy_Error;
                 dep.OnDeployCompleted += Deploy_Completed;
-                int res = dep.Deploy(Directory.GetCurrentDirectory() + "\\MimerexDatabase.dacpac", langId, null, appendAllLang, collation, true);
+                int res = dep.Deploy(Directory.GetCurrentDirectory() + "\\MimerexDatabase.dacpac", langId, logFileName, appendAllLang, collation, true);
 
                 if (res == 1)
                 {
@@ -202,7 +202,7 @@ Supported languages: {Languages.SupportedLanguages()}");
 
                 WaitForKey();
             }
-            catch (UpgradeNodNeededException)
+            catch (UpgradeNotNeededException)
             {
                 WaitForKey();
                 return 0;
@@ -245,7 +245,7 @@ Supported languages: {Languages.SupportedLanguages()}");
             // Print SQL message to console using appropriate color
             switch (e.Message.MessageType)
             {
-                case DeployMessageType.Information:
+                case DeployMessageType.Important:
                     col = ConsoleColor.White;
                     break;
                 case DeployMessageType.Warning:

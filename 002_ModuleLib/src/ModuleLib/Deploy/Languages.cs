@@ -56,6 +56,11 @@ public class Languages
         }
         return new Language(0, "Unknown", false);
     }
+    public static List<Language> GetSupportedLanguages()
+    {
+        return _list.FindAll(lang => lang.IsSupported);
+    }
+
     public static string SupportedLanguages()
     {
         string strRet = "";

@@ -49,7 +49,7 @@ public class DeployPlanFilterer : DeploymentPlanModifier
             }
             else if (stepDrop != null && stepDrop.TargetElement.ObjectType.Name == "DmlTrigger")
             {
-                DropAllStatements(stepDrop, typeof(ExecuteStatement));
+                DropAllStatements(stepDrop, typeof(DropTriggerStatement));
             }
             else if (stepDrop != null && stepDrop.TargetElement.ObjectType.Name == "FullTextIndex")
             {
@@ -60,7 +60,7 @@ public class DeployPlanFilterer : DeploymentPlanModifier
 
     private void DropAllStatements(DeploymentScriptDomStep step, Type type)
     {
-        var batch = step.Script.Batches.FirstOrDefault();
+        var batch = ((TSqlScript)step.Script).Batches.FirstOrDefault();
         var statementsToRemove = new List<TSqlStatement>();
         foreach (var stmt in batch.Statements)
         {
