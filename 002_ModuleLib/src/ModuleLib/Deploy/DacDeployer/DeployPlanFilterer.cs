@@ -34,14 +34,14 @@ public class DeployPlanFilterer : DeploymentPlanModifier
             }
 
             var stepDrop = stepCurrent as DropElementStep;
-            var stepCreate = stepCurrent as AlterElementStep;
-            if (stepCreate != null && stepCreate.TargetElement.ObjectType.Name == "Table")
+            var stepAlter = stepCurrent as AlterElementStep;
+            if (stepAlter != null && stepAlter.TargetElement.ObjectType.Name == "Table")
             {
-                DropAllStatements(stepCreate, typeof(AlterTableDropTableElementStatement));
+                DropAllStatements(stepAlter, typeof(AlterTableDropTableElementStatement));
             }
-            else if (stepCreate != null && stepCreate.TargetElement.ObjectType.Name == "View" && stepCreate.TargetElement.Name.Parts.Count == 2 && stepCreate.TargetElement.Name.Parts[0] == "dbo" && (stepCreate.TargetElement.Name.Parts[1] == "vApprovalAuthority_Custom" || stepCreate.TargetElement.Name.Parts[1] == "vHdTicketPersonRead_Custom" || stepCreate.TargetElement.Name.Parts[1] == "vNodeHealth_Custom"))
+            else if (stepAlter != null && stepAlter.TargetElement.ObjectType.Name == "View" && stepAlter.TargetElement.Name.Parts.Count == 2 && stepAlter.TargetElement.Name.Parts[0] == "dbo" && (stepAlter.TargetElement.Name.Parts[1] == "vApprovalAuthority_Custom" || stepAlter.TargetElement.Name.Parts[1] == "vHdTicketPersonRead_Custom" || stepAlter.TargetElement.Name.Parts[1] == "vNodeHealth_Custom"))
             {
-                DropAllStatements(stepCreate, typeof(TSqlStatementSnippet));
+                DropAllStatements(stepAlter, typeof(TSqlStatementSnippet));
             }
             else if (stepDrop != null && stepDrop.TargetElement.ObjectType.Name == "ExtendedProperty")
             {
