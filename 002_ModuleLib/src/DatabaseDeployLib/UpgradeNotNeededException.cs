@@ -1,7 +1,4 @@
-using Microsoft.Data.SqlClient;
-using Microsoft.SqlServer.Dac;
 using System;
-using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace DatabaseDeployLib
 {

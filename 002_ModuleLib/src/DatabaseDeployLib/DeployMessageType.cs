@@ -1,0 +1,10 @@
+namespace DatabaseDeployLib
+{
+    public enum DeployMessageType
+    {
+        Message,
+        Important,
+        Warning,
+        Error
+    }
+}
