@@ -16,11 +16,11 @@ namespace Mimerex
             {
                 rdr.Read();
 
-                int ivDbVersion = rdr["iDbVersion"] as int? ?? 0;
-                if (ivDbVersion == 100)
+                int iDbVersion = rdr["iDbVersion"] as int? ?? 0;
+                if (iDbVersion == 100)
                     DbVersion = rdr["Version"].ToString();
                 else
-                    DbVersion = $"{ivDbVersion}";
+                    DbVersion = $"{iDbVersion}";
             }
 
             if (DbVersion != CurrentMimerexDbVersion)

@@ -100,10 +100,10 @@ Supported languages: {Languages.SupportedLanguages()}");
             si.Arguments = "-latest -property ResolvedInstallationPath";
             using (var p = System.Diagnostics.Process.Start(si))
             {
-                string tmp = p.StandardOutput.ReadToEnd().Trim();
+                string installDir = p.StandardOutput.ReadToEnd().Trim();
                 p.WaitForExit();
 
-                return tmp;
+                return installDir;
             }
         }
 
