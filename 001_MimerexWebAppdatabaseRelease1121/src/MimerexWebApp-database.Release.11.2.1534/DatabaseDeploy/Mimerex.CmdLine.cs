@@ -77,7 +77,7 @@ namespace Mimerex
             foreach (KeyValuePair<int, CmdLineParameter> item in _cmdLineParams)
             {
                 if (item.Key == cmd || (item.Value.Name.CompareTo(param) == 0))
-                    throw new System.InvalidOperationException();
+                    throw new InvalidOperationException();
             }
 
             CmdLineParameter p = new CmdLineParameter();

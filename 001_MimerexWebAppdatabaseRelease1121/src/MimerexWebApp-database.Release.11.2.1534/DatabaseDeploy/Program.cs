@@ -67,14 +67,14 @@ Supported languages: {Languages.SupportedLanguages()}");
                     return;
                 }
 
-                using (var p = System.Diagnostics.Process.Start(si))
+                using (var p = Process.Start(si))
                 {
                     p.WaitForExit();
                 }
 
                 // and regenerate web app models, too
                 si.Arguments = "-out \"..\\MimerexWebApp\\Models\\Database\\ModelGenerator.cs\" \"..\\MimerexWebApp\\Models\\Database\\ModelGenerator.tt\" -a \"!!parameterConnString!" + connectionString + "\"";
-                using (var p = System.Diagnostics.Process.Start(si))
+                using (var p = Process.Start(si))
                 {
                     p.WaitForExit();
                 }
@@ -98,7 +98,7 @@ Supported languages: {Languages.SupportedLanguages()}");
             si.FileName = @"C:\Program Files (x86)\Microsoft Visual Studio\Installer\vswhere.exe";
             si.WindowStyle = ProcessWindowStyle.Hidden;
             si.Arguments = "-latest -property ResolvedInstallationPath";
-            using (var p = System.Diagnostics.Process.Start(si))
+            using (var p = Process.Start(si))
             {
                 string installDir = p.StandardOutput.ReadToEnd().Trim();
                 p.WaitForExit();

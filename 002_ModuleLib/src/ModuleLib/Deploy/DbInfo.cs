@@ -84,7 +84,7 @@ public class DbInfo
 
         DbName = sb.InitialCatalog;
         if (string.IsNullOrEmpty(DbName)) throw new Exception("The name of database was not specified in the 'Initial Catalog' parameter of connection string.");
-        if (System.Text.RegularExpressions.Regex.IsMatch(DbName, @"^(master|model|msdb|tempdb)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) throw new Exception("The system database '" + DbName + "' can not be used.");
+        if (Regex.IsMatch(DbName, @"^(master|model|msdb|tempdb)$", RegexOptions.IgnoreCase)) throw new Exception("The system database '" + DbName + "' can not be used.");
 
         sb.ConnectTimeout = 5;
 
